@@ -38,7 +38,7 @@ namespace CascadeSkier.Tests
         public void Launch_ShowsLoadingScreenThenListAndSchedulesTheAgent()
         {
             string loading = null;
-            Server.OnRequest = () => loading = Phone.Screen();
+            Phone.WhileWaiting = () => loading = Phone.Screen();
             Launch();
             Assert.Contains("background resources/LoadingPage.png", loading);
             Assert.Contains(((MainPage)Phone.Page).LoadingMessage, loading);

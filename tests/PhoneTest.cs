@@ -73,8 +73,7 @@ namespace CascadeSkier.Tests
     }
 
     /// <summary>
-    /// Answers each request with Feed, or 404 while Feed is null, after running OnRequest; keeps each
-    /// request's path and query.
+    /// Answers each request with Feed, or 404 while Feed is null; keeps each request's path and query.
     /// </summary>
     public sealed class FeedServer : IDisposable
     {
@@ -82,7 +81,6 @@ namespace CascadeSkier.Tests
         public readonly string Url;
         public readonly List<string> Requests = new List<string>();
         public string Feed;
-        public Action OnRequest;
 
         public FeedServer(string feed)
         {
@@ -111,8 +109,6 @@ namespace CascadeSkier.Tests
                 }
                 lock (Requests)
                     Requests.Add(context.Request.Url.PathAndQuery);
-                if (OnRequest != null)
-                    OnRequest();
                 if (Feed == null)
                 {
                     context.Response.StatusCode = 404;

@@ -1,7 +1,8 @@
 // The start, standing in for the phone's part and no more: it launches the app as the phone does and
 // prints the screen, then takes one command a line from standard input (tap TEXT, back, swipe,
-// agent, tiles, quit) and prints the screen after each. A message box's answer is the next line.
-// An exception that the app leaves unhandled ends it, as on the phone.
+// agent, tiles, quit) and prints the screen after each, and while the app waits for the network.
+// A message box's answer is the next line. An exception that the app leaves unhandled ends it, as
+// on the phone.
 using System;
 using WindowsPhone;
 
@@ -12,6 +13,7 @@ namespace PhoneHost
         public static int Main()
         {
             Phone phone = new Phone();
+            phone.WhileWaiting = () => Console.Write(phone.Screen());
             try
             {
                 phone.Launch(typeof(CascadeSkier.App));

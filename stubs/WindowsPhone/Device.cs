@@ -35,6 +35,9 @@ namespace WindowsPhone
             HttpNotificationChannel.Channels = new Dictionary<string, HttpNotificationChannel>();
         }
 
+        /// <summary>Runs once a command while the app waits for the network, as the screen stands then.</summary>
+        public Action WhileWaiting;
+
         public PhoneApplicationPage Page
         {
             get { return (PhoneApplicationPage)Application.Current.Frame.Content; }
@@ -62,7 +65,7 @@ namespace WindowsPhone
         public void Run(Action work)
         {
             dispatcher.BeginInvoke(work);
-            dispatcher.RunUntilIdle();
+            dispatcher.RunUntilIdle(WhileWaiting);
         }
 
         /// <summary>Taps each text in turn, queued as the phone queues input, then runs until idle.</summary>
@@ -70,7 +73,7 @@ namespace WindowsPhone
         {
             foreach (string text in texts)
                 dispatcher.BeginInvoke(() => TapNow(text));
-            dispatcher.RunUntilIdle();
+            dispatcher.RunUntilIdle(WhileWaiting);
         }
 
         /// <summary>Back; on the first page it closes the app. False when the app has ended.</summary>

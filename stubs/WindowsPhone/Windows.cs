@@ -365,10 +365,11 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
-        /// Runs queued work on this thread until nothing is queued or outstanding. An exception goes
-        /// to Application.UnhandledException; unhandled, it ends the app, as on the phone.
+        /// Runs queued work on this thread until nothing is queued or outstanding; the first time
+        /// there is nothing to do but wait, it runs whileWaiting. An exception goes to
+        /// Application.UnhandledException; unhandled, it ends the app, as on the phone.
         /// </summary>
-        internal void RunUntilIdle()
+        internal void RunUntilIdle(Action whileWaiting)
         {
             SynchronizationContext.SetSynchronizationContext(Context);
             while (true)
@@ -376,13 +377,21 @@ namespace System.Windows.Threading
                 Action next;
                 lock (queue)
                 {
-                    while (queue.Count == 0)
+                    if (queue.Count == 0 && outstanding > 0 && whileWaiting != null)
                     {
-                        if (outstanding == 0)
-                            return;
-                        Monitor.Wait(queue);
+                        next = whileWaiting;
+                        whileWaiting = null;
                     }
-                    next = queue.Dequeue();
+                    else
+                    {
+                        while (queue.Count == 0)
+                        {
+                            if (outstanding == 0)
+                                return;
+                            Monitor.Wait(queue);
+                        }
+                        next = queue.Dequeue();
+                    }
                 }
                 try
                 {
