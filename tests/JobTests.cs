@@ -152,6 +152,8 @@ namespace CascadeSkier.Tests
             Phone.Tap("live tile");
             Phone.Tap("Baker");
             Assert.Contains("tile /MainPage.xaml?id=7 image http://tiles.example/gadget/icon/handler.ashx?id=7", Phone.Tiles());
+            Phone.Tap("Hurricane", "Alpental");
+            Assert.Contains("tile /MainPage.xaml?id=1 image http://tiles.example/gadget/icon/handler.ashx?id=1", Phone.Tiles());
 
             Phone.Back();
             Phone.Tap("live tile");

@@ -198,10 +198,9 @@ namespace CascadeSkier.Views
         //Add a tile if it doesn't exist yet
         private void AddTile(ResortDisplay curr)
         {
-            // This check matches by Contains, while removal and pinned status need an exact URI
-            // match. A tile whose URI only contains this one counts as existing.
+            // Exact URI match, as removal and pinned status use: "?id=1" is also contained in "?id=10".
             ShellTile existingTile =
-            ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains(ResortDisplay.MakeUri(curr).OriginalString));
+            ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.OriginalString == ResortDisplay.MakeUri(curr).OriginalString);
             if (existingTile == null)
             {
                 // Create a Standard tile data instance.
