@@ -243,9 +243,9 @@ namespace System.Windows.Controls
             {
                 ContentControl container = CreateContainer();
                 Containers.Add(container);
+                Attach(container);
                 container.DataContext = item;
                 container.Content = ItemTemplate != null ? ItemTemplate.LoadContent() : item;
-                Attach(container);
             }
         }
     }
