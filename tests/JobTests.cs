@@ -76,7 +76,13 @@ namespace CascadeSkier.Tests
         [Fact]
         public void NewsLink_OpensInBrowser()
         {
+            Server.Feed = null;
             Launch();
+            Phone.Tap("spNews");
+            Assert.DoesNotContain("browser:", Printed());
+
+            Server.Feed = SampleFeed;
+            Phone.Tap("refresh");
             Phone.Tap("Winter storm warning for the passes this weekend");
             Assert.Contains("browser: http://news.skidata.example/storm", Printed());
         }
@@ -84,6 +90,7 @@ namespace CascadeSkier.Tests
         [Fact]
         public void ResortPage_ShowsTheTappedResortOpensLinksAndKeepsItsIndex()
         {
+            Server.Feed = SampleFeed.Replace("/images/bkn.png", "/images/pcloudy.png");
             Launch();
             Phone.Tap("Summit East");
             string screen = Phone.Screen();
@@ -160,6 +167,12 @@ namespace CascadeSkier.Tests
             Assert.Contains("* [x] Baker", Phone.Screen());
             Phone.Tap("Baker");
             Assert.DoesNotContain("id=7", Phone.Tiles());
+
+            Phone.BackgroundAgentsOn = false;
+            Phone.Back();
+            Phone.Tap("live tile");
+            Phone.Tap("Baker");
+            Assert.Contains("tile /MainPage.xaml?id=7", Phone.Tiles());
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace CascadeSkier
                 MainPage.FilteredResortList = StateManager.LoadState<ObservableCollection<ResortDisplay>>(this, ResortsKey);
                 MainPage.MasterResortList = StateManager.LoadState<ObservableCollection<ResortDisplay>>(this, MasterResortsKey);
 
-                if (MainPage.FilteredResortList == null)
+                if (MainPage.FilteredResortList == null || NeedUpdate)
                 {
                     RefreshData();
                 }
@@ -246,6 +246,8 @@ namespace CascadeSkier
         private void spNews_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             string url = StateManager.LoadState<string>(this, NewsUrlKey);
+            // No news link is kept until a refresh has loaded one.
+            if (string.IsNullOrEmpty(url)) return;
             WebBrowserTask webBrowserTask = new WebBrowserTask { Uri = new Uri(url) };
             webBrowserTask.Show();
         }

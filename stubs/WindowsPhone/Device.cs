@@ -32,7 +32,14 @@ namespace WindowsPhone
             dispatcher = Deployment.Current.Dispatcher;
             ShellTile.Reset();
             ScheduledActionService.Actions = new Dictionary<string, ScheduledAction>();
+            ScheduledActionService.AgentsDisabled = false;
             HttpNotificationChannel.Channels = new Dictionary<string, HttpNotificationChannel>();
+        }
+
+        /// <summary>The phone's setting that lets the app's background agent be scheduled.</summary>
+        public bool BackgroundAgentsOn
+        {
+            set { ScheduledActionService.AgentsDisabled = !value; }
         }
 
         /// <summary>Runs once a command while the app waits for the network, as the screen stands then.</summary>

@@ -352,9 +352,12 @@ namespace Microsoft.Phone.Scheduler
     public static class ScheduledActionService
     {
         internal static Dictionary<string, ScheduledAction> Actions;
+        internal static bool AgentsDisabled;
 
         public static void Add(ScheduledAction action)
         {
+            if (AgentsDisabled)
+                throw new InvalidOperationException("Background agents are turned off for this app in the phone's settings.");
             if (Actions.ContainsKey(action.Name))
                 throw new InvalidOperationException("A scheduled action named " + action.Name + " already exists.");
             if (action is PeriodicTask && string.IsNullOrEmpty(((PeriodicTask)action).Description))

@@ -19,7 +19,6 @@ namespace CascadeSkier.Helpers
             {
                 {"blizzard", "Blizzard"},
                 {"blowingsnow", "Blizzard"},
-                {"cloudy", "Clouds"},
                 {"drizzle", "RainShowers"},
                 {"freezingrain", "FreezingRain"},
                 {"nshwrs", "RainShowers"},
@@ -30,6 +29,7 @@ namespace CascadeSkier.Helpers
                 {"nscttsra", "Lightning"},
                 {"ntsra", "Lightning"},
                 {"pcloudy", "PartlyCloudy"},
+                {"cloudy", "Clouds"},
                 {"raip", "RainHail"},
                 {"rasn", "RainSnow"},
                 {"fair", "Sunny"},

@@ -86,13 +86,17 @@ namespace CascadeSkier.Views
 
         private void SetToast(bool enabled)
         {
-            // Ignores toggle events raised while the page is still being built.
+            // Ignores toggle events raised while the page is still being built, or while a turned-away
+            // toggle is undone.
             if (LoadingInProgress) return;
 
-            // Only one registration runs at a time. A second toggle only shows this message.
+            // Only one registration runs at a time. A second toggle shows this message and is undone.
             if (SubscribingInProgress)
             {
                 MessageBox.Show("Please wait for the current registration process to complete.");
+                LoadingInProgress = true;
+                ToggleNewsAlerts.IsChecked = !enabled;
+                LoadingInProgress = false;
                 return;
             }
 
@@ -192,7 +196,15 @@ namespace CascadeSkier.Views
                 ScheduledActionService.Remove(periodicTaskName);
             }
 
-            ScheduledActionService.Add(periodicTask);
+            // Add throws when background agents are turned off in the phone's settings or the phone's
+            // limit of agents is reached; the app and its tiles then go on without the agent.
+            try
+            {
+                ScheduledActionService.Add(periodicTask);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         //Add a tile if it doesn't exist yet
