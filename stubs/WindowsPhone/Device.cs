@@ -137,11 +137,16 @@ namespace WindowsPhone
             List<string> lines = new List<string> { "== " + Page.GetType().Name };
             Write(Page, lines);
             if (Page.ApplicationBar != null)
-            {
-                IEnumerable<object> items = Page.ApplicationBar.Buttons.Cast<object>().Concat(Page.ApplicationBar.MenuItems.Cast<object>());
-                lines.Add("appbar: " + string.Join(" | ", items.Select(i => ((ApplicationBarMenuItem)i).Text)));
-            }
+                lines.Add("appbar: " + string.Join(" | ", BarItems().Select(i => i.Text)));
             return string.Join(Environment.NewLine, lines) + Environment.NewLine;
+        }
+
+        /// <summary>The application bar's buttons, then its menu items; none without a bar.</summary>
+        private IEnumerable<ApplicationBarMenuItem> BarItems()
+        {
+            ApplicationBar bar = Page.ApplicationBar;
+            return bar == null ? Enumerable.Empty<ApplicationBarMenuItem>()
+                : bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>());
         }
 
         private void TapNow(string text)
@@ -162,9 +167,7 @@ namespace WindowsPhone
             }
             else
             {
-                ApplicationBar bar = Page.ApplicationBar;
-                ApplicationBarMenuItem button = bar == null ? null : bar.Buttons.Cast<ApplicationBarMenuItem>()
-                    .Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).FirstOrDefault(b => b.Text == text);
+                ApplicationBarMenuItem button = BarItems().FirstOrDefault(b => b.Text == text);
                 if (button == null)
                     Console.WriteLine("nothing to tap: " + text);
                 else
