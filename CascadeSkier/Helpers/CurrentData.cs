@@ -55,7 +55,7 @@ namespace CascadeSkier.Helpers
 
         public static void ParseData(string responseText)
         {
-            string[] lines = responseText.TrimEnd(new char[] { }).Split('\n');
+            string[] lines = responseText.TrimEnd().Split('\n');
             List<string> strippedLines = new List<string>();
 
             foreach (string line in lines)
@@ -104,7 +104,7 @@ namespace CascadeSkier.Helpers
                 {
                     link = responseLines[string_tracker++].Split(' ');
                     WebCamUrl webCamUrl = new WebCamUrl();
-                    webCamUrl.Active = link[0] == "1" ? true : false;
+                    webCamUrl.Active = link[0] == "1";
                     webCamUrl.Url = link[1];
                     webCamUrl.TopOffset = int.Parse(link[2]);
                     webCamUrl.BottomOffset = int.Parse(link[3]);
