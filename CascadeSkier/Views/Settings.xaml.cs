@@ -225,16 +225,16 @@ namespace CascadeSkier.Views
                 ShellTile.Create(ResortDisplay.MakeUri(curr), tileData);
 
                 //and update my own info right away so I can see how it looks
-                ShellTile RssReaderTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString() == ResortDisplay.MakeUri(curr).OriginalString);
+                ShellTile resortTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString() == ResortDisplay.MakeUri(curr).OriginalString);
                 // If the new tile is not found, it keeps the local icon_173.png background.
-                if (RssReaderTile != null)
+                if (resortTile != null)
                 {
                     tileData = new StandardTileData
                     {
                         BackgroundImage = new Uri(ResortDisplay.MakeImageURL(curr), UriKind.Absolute),
                     };
 
-                    RssReaderTile.Update(tileData);
+                    resortTile.Update(tileData);
                 }
             }
         }
@@ -242,10 +242,10 @@ namespace CascadeSkier.Views
         //Remove a tile
         private void RemoveTile(ResortDisplay curr)
         {
-            ShellTile RssReaderTile = ShellTile.ActiveTiles.FirstOrDefault(st => st.NavigationUri.OriginalString == ResortDisplay.MakeUri(curr).OriginalString);
-            if (RssReaderTile != null)
+            ShellTile resortTile = ShellTile.ActiveTiles.FirstOrDefault(st => st.NavigationUri.OriginalString == ResortDisplay.MakeUri(curr).OriginalString);
+            if (resortTile != null)
             {
-                RssReaderTile.Delete();
+                resortTile.Delete();
             }
         }
 
