@@ -210,10 +210,8 @@ namespace CascadeSkier.Views
         //Add a tile if it doesn't exist yet
         private void AddTile(ResortDisplay curr)
         {
-            // Exact URI match, as removal and pinned status use: "?id=1" is also contained in "?id=10".
-            ShellTile existingTile =
-            ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.OriginalString == ResortDisplay.MakeUri(curr).OriginalString);
-            if (existingTile == null)
+            // The pinned status matches the URI exactly: "?id=1" is also contained in "?id=10".
+            if (!GetResortPinnedStatus(curr))
             {
                 // Create a Standard tile data instance.
                 var tileData = new StandardTileData
